@@ -326,10 +326,7 @@ namespace BelnoRix
 
                                             if (fileName.ToLower().EndsWith(".zip"))
                                             {
-                                                // In this path the archive is extracted to
-                                                // info.Destination itself, while the normal download
-                                                // path extracts to its directory.
-                                                Util.DotNetZIP_UnZIPFile(fileName, info.Destination);
+                                                Util.DotNetZIP_UnZIPFile(fileName, Path.GetDirectoryName(info.Destination));
                                             }
                                         }
                                         else

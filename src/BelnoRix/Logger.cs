@@ -518,7 +518,7 @@ namespace BelnoRix
         public static NameValueCollection NameValueCollection(string qs)
         {
             NameValueCollection outgoing = new NameValueCollection();
-            qs = qs.IndexOf('?') > 0 ? qs.Remove(0, qs.IndexOf('?') + 1) : qs;
+            qs = qs.IndexOf('?') >= 0 ? qs.Remove(0, qs.IndexOf('?') + 1) : qs;
             Array Splits = qs.Split("&".ToCharArray());
 
             for (int k = 0; k < Splits.Length; k++)
