@@ -95,6 +95,7 @@ namespace BelnoRix.Tests
                 Assert.Equal(10000, Config.Interval_RetryOnError);
                 Assert.Equal(2048, Config.Client_Max_Memory);
                 Assert.Equal(640, Config.Client_Max_VMMemory);
+                Assert.Equal(80, Config.System_Max_Memory);
             }
             finally
             {

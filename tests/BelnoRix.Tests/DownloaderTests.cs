@@ -74,6 +74,19 @@ namespace BelnoRix.Tests
         }
 
         [Fact]
+        public void J5_PartialTmpIsResumedFromItsLength()
+        {
+            byte[] bytes = Help.RandomBytes(20000);
+            File.WriteAllBytes(Help.AdPath("resumed.bin") + ".tmp", bytes.Take(5000).ToArray());
+            Queue("resumed.bin", bytes);
+            Downloader.Start(false);
+
+            Assert.True(Help.WaitUntil(() => !Downloader.IsDownloading));
+            Assert.Equal(bytes, File.ReadAllBytes(Help.AdPath("resumed.bin")));
+            Assert.Equal("bytes=5000-", _Server.Ranges["resumed.bin"]);
+        }
+
+        [Fact]
         public void J5_ZipIsUnpackedBesideIt_AlsoFromACompleteTmp()
         {
             Queue("fetched.zip", Zip("fetched-inside.txt", "from the server"));

@@ -3,6 +3,7 @@ using System.Collections.Specialized;
 using System.IO;
 using System.Linq;
 using System.Net.NetworkInformation;
+using System.Reflection;
 using System.Text.RegularExpressions;
 using Xunit;
 
@@ -52,13 +53,26 @@ namespace BelnoRix.Tests
             Reg.Set("IsLogError", 1);
             Logger.Err(loud);
             Help.Configure("interval_logger_upload='1'");
+            Reg.Delete("Heartbeat");
+            // The upload runs as the ad client, which also leaves a heartbeat for its launcher.
+            Assembly program = Util.assembly;
+            Util.assembly = typeof(ZalnoDorAdClient.Program).Assembly;
 
             _Server.Answer = "<error/>";
-            NameValueCollection first = UploadOnce();
+            NameValueCollection first;
+            try
+            {
+                first = UploadOnce();
+            }
+            finally
+            {
+                Util.assembly = program;
+            }
+            Assert.NotNull(Reg.Get("Heartbeat"));
             Assert.Equal(Config.RegDisplayId, first["display_id"]);
             Assert.Equal(Config.MacAddressOrigianl, first["mac"]);
-            Assert.Equal("ZalnoDorLauncher", first["app"]);
-            Assert.Equal(Util.assembly.GetName().Version.ToString(), first["ver"]);
+            Assert.Equal("ZalnoDorAdClient", first["app"]);
+            Assert.Equal(typeof(ZalnoDorAdClient.Program).Assembly.GetName().Version.ToString(), first["ver"]);
             Assert.Equal(Logger.Status, first["status"]);
             foreach (string fact in new[] { "framework", "MotherboardID", "ProcessorType", "cpu", "mem_total", "mem_free", "disk_total", "disk_free", "HardDiskID" })
                 Assert.False(string.IsNullOrEmpty(first[fact]), fact + " is missing");

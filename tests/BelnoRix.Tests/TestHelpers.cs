@@ -103,14 +103,15 @@ namespace BelnoRix.Tests
     }
 
     /// <summary>
-    /// The content server's part on 127.0.0.1: GET /images/db/name answers Files[name] or 404,
-    /// and a POST is kept in Posts and answered with Answer.
+    /// The content server's part on 127.0.0.1: GET /images/db/name answers Files[name] (from the
+    /// Range's start, kept in Ranges) or 404, and a POST is kept in Posts and answered with Answer.
     /// </summary>
     class TestServer : IDisposable
     {
         public readonly string Url;
         public readonly ConcurrentDictionary<string, byte[]> Files = new ConcurrentDictionary<string, byte[]>();
         public readonly ConcurrentDictionary<string, int> Requests = new ConcurrentDictionary<string, int>();
+        public readonly ConcurrentDictionary<string, string> Ranges = new ConcurrentDictionary<string, string>();
         public readonly ConcurrentQueue<NameValueCollection> Posts = new ConcurrentQueue<NameValueCollection>();
         public string Answer = "<ok/>";
         private HttpListener _Listener = new HttpListener();
@@ -155,6 +156,13 @@ namespace BelnoRix.Tests
                             {
                                 response.StatusCode = 404;
                                 continue;
+                            }
+                            string range = context.Request.Headers["Range"];
+                            if (range != null)
+                            {
+                                Ranges[name] = range;
+                                body = body.Skip(int.Parse(range.Replace("bytes=", "").TrimEnd('-'))).ToArray();
+                                response.StatusCode = 206;
                             }
                         }
                         response.ContentLength64 = body.Length;
