@@ -105,6 +105,7 @@ namespace BelnoRix.Tests
     /// <summary>
     /// The content server's part on 127.0.0.1: GET /images/db/name answers Files[name] (from the
     /// Range's start, kept in Ranges) or 404, and a POST is kept in Posts and answered with Answer.
+    /// ServerURL in the registry points at it.
     /// </summary>
     class TestServer : IDisposable
     {
