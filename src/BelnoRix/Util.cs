@@ -139,8 +139,7 @@ namespace BelnoRix
         /// </summary>
         public static Version HighestFrameworkInstalled()
         {
-            Version highest = Environment.Version;
-            bool isListed = false;
+            Version highest = null;
             using (RegistryKey ndp = Registry.LocalMachine.OpenSubKey("SOFTWARE\\Microsoft\\NET Framework Setup\\NDP"))
             {
                 if (ndp != null)
@@ -153,16 +152,13 @@ namespace BelnoRix
                         using (RegistryKey full = key.OpenSubKey("Full"))
                         {
                             Version version;
-                            if (Version.TryParse((string)(full ?? key).GetValue("Version", name.Substring(1)), out version) && (!isListed || version > highest))
-                            {
+                            if (Version.TryParse((string)(full ?? key).GetValue("Version", name.Substring(1)), out version) && (highest == null || version > highest))
                                 highest = version;
-                                isListed = true;
-                            }
                         }
                     }
                 }
             }
-            return highest;
+            return highest ?? Environment.Version;
         }
 
         public static bool Is64OS()
