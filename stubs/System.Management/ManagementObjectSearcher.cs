@@ -83,25 +83,30 @@ namespace System.Management
             }
             // The machine's architecture as the kernel names it (uname -m).
             string machine = ReadFile("/proc/sys/kernel/arch").Trim();
+            string name, caption;
+            int id;
             if (cpu.ContainsKey("CPU implementer"))
             {
                 // Arm: the fields of the Main ID Register, as /proc/cpuinfo gives them.
                 int implementer = Convert.ToInt32(cpu["CPU implementer"], 16), architecture = int.Parse(cpu["CPU architecture"]),
                     variant = Convert.ToInt32(cpu["CPU variant"], 16), part = Convert.ToInt32(cpu["CPU part"], 16), revision = int.Parse(cpu["CPU revision"]);
-                return new ManagementObject(
-                    "Name", string.Format("ARMv{0} Processor {1:X2}:{2:X3} r{3}p{4}", architecture, implementer, part, variant, revision),
-                    "Caption", string.Format("{0} Implementer {1:X2} Architecture {2} Variant {3} Part {4:X3} Revision {5}", machine, implementer, architecture, variant, part, revision),
-                    "ProcessorId", (implementer << 24 | variant << 20 | architecture << 16 | part << 4 | revision).ToString("X8"),
-                    "LoadPercentage", LoadPercentage());
+                name = string.Format("ARMv{0} Processor {1:X2}:{2:X3} r{3}p{4}", architecture, implementer, part, variant, revision);
+                caption = string.Format("{0} Implementer {1:X2} Architecture {2} Variant {3} Part {4:X3} Revision {5}", machine, implementer, architecture, variant, part, revision);
+                id = implementer << 24 | variant << 20 | architecture << 16 | part << 4 | revision;
             }
-            int family = int.Parse(cpu["cpu family"]), model = int.Parse(cpu["model"]), stepping = int.Parse(cpu["stepping"]);
-            // The CPUID signature, as WMI's ProcessorId carries it.
-            int signature = stepping | (model & 0xF) << 4 | Math.Min(family, 0xF) << 8 | (model >> 4) << 16 | Math.Max(family - 0xF, 0) << 20;
+            else
+            {
+                int family = int.Parse(cpu["cpu family"]), model = int.Parse(cpu["model"]), stepping = int.Parse(cpu["stepping"]);
+                name = cpu["model name"];
+                caption = string.Format("{0} Family {1} Model {2} Stepping {3}", machine, family, model, stepping);
+                // The CPUID signature, as WMI's ProcessorId carries it.
+                id = stepping | (model & 0xF) << 4 | Math.Min(family, 0xF) << 8 | (model >> 4) << 16 | Math.Max(family - 0xF, 0) << 20;
+            }
 
             return new ManagementObject(
-                "Name", cpu["model name"],
-                "Caption", string.Format("{0} Family {1} Model {2} Stepping {3}", machine, family, model, stepping),
-                "ProcessorId", signature.ToString("X8"),
+                "Name", name,
+                "Caption", caption,
+                "ProcessorId", id.ToString("X8"),
                 "LoadPercentage", LoadPercentage());
         }
 
