@@ -324,7 +324,7 @@ namespace BelnoRix
                 catch
                 {
                 }
-                return (!(_IsTouchGoesNextAd));
+                return _IsTouchGoesNextAd;
             }
         }
         #endregion
@@ -345,9 +345,9 @@ namespace BelnoRix
                     }
                     catch { }
                 }
-                // Whenever the value is absent, unreadable or registry reading is off, the result
-                // is true and any assigned value is overwritten.
-                return _IsDebug = true;
+                // Whenever the value is absent, unreadable or registry reading is off, the last
+                // read or assigned value stands, which starts as true.
+                return _IsDebug;
             }
             set { _IsDebug = value; }
         }
@@ -909,9 +909,9 @@ namespace BelnoRix
                     }
                     catch { }
                 }
-                // Once registry reading is off or the value is absent, this returns false rather
-                // than the assigned field.
-                return false;
+                // Once registry reading is off or the value is absent, the last read or assigned
+                // value stands.
+                return _IsAnimatedGif;
             }
             set { _IsAnimatedGif = value; }
         }
@@ -935,7 +935,7 @@ namespace BelnoRix
                     }
                     catch { }
                 }
-                return false;
+                return _IsMP4MovieCenter;
             }
             set { _IsMP4MovieCenter = value; }
         }
@@ -1065,7 +1065,7 @@ namespace BelnoRix
         #region IsWindowed
         /// <summary>
         /// IsWindowed takes precedence. If it is absent, IsDemo is returned in its place, and when
-        /// neither is present both cached fields are reset to false.
+        /// neither is present the last read or assigned windowed value stands.
         /// </summary>
         public static bool IsWindowed
         {
@@ -1093,9 +1093,7 @@ namespace BelnoRix
                 }
                 catch { }
 
-                // Assigned values are overwritten here whenever neither registry value is present.
-                _IsWindowed = false;
-                return _IsDemo = false;
+                return _IsWindowed;
             }
             set { _IsWindowed = value; }
         }
@@ -1484,12 +1482,11 @@ namespace BelnoRix
                     if (_MacAddress == null || _MacAddress == "")
                         _MacAddress = _MacAddressOrigianl;
                     
-                    // This write is outside any try. A missing ZalnoDor key or a failed write
-                    // throws out of the getter, and _MacAddressOrigianl stays set, so the next
-                    // call returns _MacAddress, which may still be null.
-                    using (RegistryKey key = Registry.CurrentUser)
+                    // This write is outside any try. A missing ZalnoDor key is created; a failed
+                    // write throws out of the getter.
+                    using (RegistryKey key = Registry.CurrentUser.CreateSubKey("SOFTWARE\\ZalnoDor"))
                     {
-                        key.OpenSubKey("SOFTWARE\\ZalnoDor", true).SetValue("DefaultMAC", _MacAddressOrigianl);
+                        key.SetValue("DefaultMAC", _MacAddressOrigianl);
                     }
                 }
                 else
@@ -1614,7 +1611,7 @@ namespace BelnoRix
                     }
                     String censorshipProof = "";
                     // simple way
-                    if (value != null && value.Length>0 && value.IndexOf("http://") == -1)
+                    if (value != null && value.Length>0 && value.IndexOf("://") == -1)
                         censorshipProof = "http://";
 
                     _Url_Server = (value != null && value.Length > 0) ? censorshipProof + value.TrimEnd(new char[] { '/' }) + "/" : "http://cloud.signage.example/";

@@ -23,6 +23,8 @@ namespace BelnoRix.Tests
             Assert.False(Config.IsStatus);
             Reg.Set("IsStatus", 1);
             Assert.True(Config.IsStatus);
+            Reg.Delete("IsTouchGoesNextAd");
+            Assert.False(Config.IsTouchGoesNextAd);
 
             Reg.Set("mp", "3");
             Reg.Set("vc", "5");
@@ -44,9 +46,24 @@ namespace BelnoRix.Tests
                 Config.RegDisplayIdNoReg = true;
                 Config.RegDisplayId = "99";
                 Assert.Equal("99", Config.RegDisplayId);
+
+                Config.IsDebugNoReg = Config.IsAnimatedGifNoReg = Config.IsMP4MovieCenterNoReg = true;
+                Config.IsDebug = false;
+                Config.IsAnimatedGif = Config.IsMP4MovieCenter = true;
+                Assert.False(Config.IsDebug);
+                Assert.True(Config.IsAnimatedGif);
+                Assert.True(Config.IsMP4MovieCenter);
+
+                // Windowed has no switch: an assigned value stands while the registry holds
+                // neither IsWindowed nor IsDemo.
+                Config.IsWindowed = true;
+                Assert.True(Config.IsWindowed);
             }
             finally
             {
+                Config.IsDebug = true;
+                Config.IsAnimatedGif = Config.IsMP4MovieCenter = Config.IsWindowed = false;
+                Config.IsDebugNoReg = Config.IsAnimatedGifNoReg = Config.IsMP4MovieCenterNoReg = false;
                 Config.IsStatusNoReg = false;
                 Config.RegDisplayIdNoReg = false;
                 Reg.Delete("DisplayID");
@@ -70,6 +87,8 @@ namespace BelnoRix.Tests
                 Reg.Delete("DisplayID");
                 Assert.Equal("http://127.0.0.1:8080/schedule/" + Config.MacAddress, Config.Url_Schedule);
 
+                Reg.Set("ServerURL", "https://127.0.0.1:8443");
+                Assert.Equal("https://127.0.0.1:8443/", Config.Url_Server);
                 Reg.Delete("ServerURL");
                 Reg.Set("ApplianceIPAddress", "127.0.0.1");
                 Assert.Equal("http://127.0.0.1/exes/setup.exe", Config.Url_Executable("setup.exe"));

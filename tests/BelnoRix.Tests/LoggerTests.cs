@@ -5,6 +5,7 @@ using System.Linq;
 using System.Net.NetworkInformation;
 using System.Reflection;
 using System.Text.RegularExpressions;
+using Microsoft.Win32;
 using Xunit;
 
 namespace BelnoRix.Tests
@@ -167,6 +168,22 @@ namespace BelnoRix.Tests
                 Assert.Equal(expected, Config.MacAddress);
                 Assert.Equal(macs[0], Config.MacAddressOrigianl);
                 Assert.Equal(expected, Reg.Get("DefaultMAC"));
+            }
+
+            // A display whose settings key is missing still has its address, and it is written back.
+            object installPath = Reg.Get("InstallPath");
+            Registry.CurrentUser.DeleteSubKeyTree("SOFTWARE\\ZalnoDor");
+            Help.ResetStatic(typeof(Config), "_MacAddress", null);
+            Help.ResetStatic(typeof(Config), "_MacAddressOrigianl", null);
+            try
+            {
+                Assert.Equal(macs[0], Config.MacAddress);
+                Assert.Equal(macs[0], Reg.Get("DefaultMAC"));
+            }
+            finally
+            {
+                Reg.Set("InstallPath", installPath);
+                Reg.Set("ServerURL", _Server.Url);
             }
         }
     }
