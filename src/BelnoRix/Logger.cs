@@ -18,6 +18,7 @@ namespace BelnoRix
         private static Thread _UploadThread = null;
         public static StreamWriter _DebugFile = null;
         private static ArrayList _LogList = new ArrayList();
+        private static object _DebugFileLock = new object();
         public static string LastError = "";
         public static string LastErrorAtAd = "";
         private static ArrayList _LoadAverages = new ArrayList();
@@ -84,14 +85,17 @@ namespace BelnoRix
             {
                 string s = String.Format("[{0}] {1}", Util.CurrentTime.ToString("yyyy-MM-dd HH:mm:ss.fff"), message);
                 System.Console.WriteLine(s);
-                if (_DebugFile == null)
+                lock (_DebugFileLock)
                 {
-                    _DebugFile = File.CreateText(Config.InstallPath + @"logs\" + Util.assembly.GetName().Name + ".log");
-                }
-                if (_DebugFile != null)
-                {
-                    _DebugFile.WriteLine(s);
-                    _DebugFile.Flush();
+                    if (_DebugFile == null)
+                    {
+                        _DebugFile = File.CreateText(Config.InstallPath + @"logs\" + Util.assembly.GetName().Name + ".log");
+                    }
+                    if (_DebugFile != null)
+                    {
+                        _DebugFile.WriteLine(s);
+                        _DebugFile.Flush();
+                    }
                 }
             }
             catch { }
@@ -172,9 +176,12 @@ namespace BelnoRix
         {
             try
             {
-                int extra = _LogList.Count - 1000;
-                if (extra > 0) _LogList.RemoveRange(0, extra);
-                _LogList.Add(message);
+                lock (_LogList)
+                {
+                    int extra = _LogList.Count - 1000;
+                    if (extra > 0) _LogList.RemoveRange(0, extra);
+                    _LogList.Add(message);
+                }
             }
             catch { }
         }
@@ -273,10 +280,10 @@ namespace BelnoRix
                 c = "G";
             }
 
+            Logger.StatusDetail = msg;
             if (Logger.Status != c)
             {
                 Logger.Status = c;
-                Logger.StatusDetail = msg;
                 Logger.OnStatusChanged(new EventArgs());
             }
         }
@@ -354,11 +361,14 @@ namespace BelnoRix
 
                                 // BEGIN MOTHERBOARD INFO
                                 ManagementObjectSearcher oMotherboardsSearcher = new ManagementObjectSearcher("SELECT * FROM Win32_BaseBoard");
-                                ManagementObjectCollection oMotherboards = oMotherboardsSearcher.Get();
-
-                                foreach (ManagementObject oMotherboard in oMotherboards)
+                                using (oMotherboardsSearcher)
                                 {
-                                    nvcValues["MotherboardID"] = (string)oMotherboard["SerialNumber"];
+                                    ManagementObjectCollection oMotherboards = oMotherboardsSearcher.Get(); using (oMotherboards)
+                                        foreach (ManagementObject oMotherboard in oMotherboards)
+                                            using (oMotherboard)
+                                            {
+                                                nvcValues["MotherboardID"] = (string)oMotherboard["SerialNumber"];
+                                            }
                                 }
                             }
                         }
@@ -454,9 +464,11 @@ namespace BelnoRix
                             catch { }
                         }
 
-                        for (int i = 0; i < _LogList.Count && i < 100; i++)
+                        object[] sentLogs;
+                        lock (_LogList) sentLogs = _LogList.GetRange(0, Math.Min(_LogList.Count, 100)).ToArray();
+                        for (int i = 0; i < sentLogs.Length; i++)
                         {
-                            NameValueCollection log = (NameValueCollection)_LogList[i];
+                            NameValueCollection log = (NameValueCollection)sentLogs[i];
                             if (log["type"] == "error" && Config.IsLogError)
                             {
                                 nvcValues["logs"] += ("" + log["type"] + ",," + log["report_time"] + ",," + log["message"] + ",," + log["stack_trace"] + ";;");
@@ -470,8 +482,6 @@ namespace BelnoRix
                             }
                         }
 
-                        _SentPlayerInfo = true;
-
                         if (Config.IsInfo && IsNetworkOk)
                         {
                             if (!ZalnoDorSettings.IsStreamOnly)
@@ -482,11 +492,10 @@ namespace BelnoRix
 
                             if (XmlReturned.DocumentElement.Name == "ok")
                             {
-                                int count = _LogList.Count;
-                                for (int i = 0; i < count && i < 100; i++)
-                                {
-                                    _LogList.RemoveAt(0);
-                                }
+                                _SentPlayerInfo = true;
+                                lock (_LogList)
+                                    foreach (object log in sentLogs)
+                                        _LogList.Remove(log);
                             }
                         }
 
@@ -523,8 +532,9 @@ namespace BelnoRix
 
             for (int k = 0; k < Splits.Length; k++)
             {
-                string[] s = Splits.GetValue(k).ToString().Split("=".ToCharArray());
-                outgoing.Add(s[0], s[1]);
+                string[] s = Splits.GetValue(k).ToString().Split("=".ToCharArray(), 2);
+                if (s[0].Length > 0)
+                    outgoing.Add(s[0], s.Length > 1 ? s[1] : "");
             }
 
             return outgoing;
@@ -537,7 +547,7 @@ namespace BelnoRix
             for (int i = 0; i < parameters.Keys.Count; i++)
             {
                 string name = parameters.GetKey(i);
-                items[i] = name + "=" + parameters[name] + ";";
+                items[i] = name + "=" + Uri.EscapeDataString(parameters[name] ?? "");
 
             }
 

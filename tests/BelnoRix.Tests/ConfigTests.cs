@@ -145,7 +145,7 @@ namespace BelnoRix.Tests
             Assert.Equal(new[] { "a", "b" }, values.AllKeys);
             Assert.Equal("1", values["a"]);
             Assert.Equal("2", values["b"]);
-            Assert.Equal("a=1;&b=2;", Logger.ConstructQueryString(values));
+            Assert.Equal("a=1&b=2", Logger.ConstructQueryString(values));
         }
     }
 }

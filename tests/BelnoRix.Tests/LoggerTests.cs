@@ -80,9 +80,14 @@ namespace BelnoRix.Tests
             Assert.Contains(",," + loud + ",,", first["logs"]);
             Assert.DoesNotContain(quiet, first["logs"]);
 
+            // The refused upload sent the player's facts but did not count them as sent.
             _Server.Answer = "<ok/>";
-            Assert.Contains(loud, UploadOnce()["logs"]);
-            Assert.DoesNotContain(loud, UploadOnce()["logs"] ?? "");
+            NameValueCollection second = UploadOnce();
+            Assert.Contains(loud, second["logs"]);
+            Assert.False(string.IsNullOrEmpty(second["MotherboardID"]));
+            NameValueCollection third = UploadOnce();
+            Assert.DoesNotContain(loud, third["logs"] ?? "");
+            Assert.Null(third["MotherboardID"]);
         }
 
         [Fact]
