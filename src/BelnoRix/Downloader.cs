@@ -19,8 +19,8 @@ namespace BelnoRix
         /// Pending downloads. Entries leave only when they finish, return 404, or pass the failure
         /// limit, and they then move to _MaintainedList.
         /// </summary>
-        private static ArrayList _DownloadInfoList = new ArrayList();
-        public static ArrayList _MaintainedList = new ArrayList();
+        private static ArrayList _DownloadInfoList = ArrayList.Synchronized(new ArrayList());
+        public static ArrayList _MaintainedList = ArrayList.Synchronized(new ArrayList());
         /// <summary>
         /// Failure counts keyed by DownloadInfo. Entries are never removed, so a file that passed
         /// the limit stays skipped even if it is added again.
@@ -65,7 +65,7 @@ namespace BelnoRix
             get
             {
                 ArrayList list = new ArrayList();
-                foreach (object obj in _DownloadInfoList)
+                foreach (object obj in _DownloadInfoList.ToArray())
                 {
                     if (obj is DownloadInfo)
                     {
@@ -321,13 +321,15 @@ namespace BelnoRix
                                             // ValidateFileDateCreated passes on later checks.
                                             if (info.FileDate != "") File.SetCreationTime(fileName, DateTime.Parse(info.FileDate));
 
+                                            if (fileName.ToLower().EndsWith(".zip") && !Util.DotNetZIP_UnZIPFile(fileName, Path.GetDirectoryName(info.Destination)))
+                                            {
+                                                File.Delete(fileName);
+                                                CheckBadList(info);
+                                                continue;
+                                            }
+
                                             if (info.Done == null || info.Done(info))
                                                 doneList.Add(info);
-
-                                            if (fileName.ToLower().EndsWith(".zip"))
-                                            {
-                                                Util.DotNetZIP_UnZIPFile(fileName, Path.GetDirectoryName(info.Destination));
-                                            }
                                         }
                                         else
                                         {
@@ -422,11 +424,11 @@ namespace BelnoRix
                                         {
                                             Logger.Debug("Unzip file : " + fileName);
                                             // If extraction fails, the entry stays queued with one
-                                            // more failure counted. The .tmp was already moved, so
-                                            // the delete finds no file.
+                                            // more failure counted, and the archive is deleted so
+                                            // the next pass fetches and extracts it again.
                                             if (!Util.DotNetZIP_UnZIPFile(fileName, Path.GetDirectoryName(info.Destination)))
                                             {
-                                                File.Delete(tFileName);                                                
+                                                File.Delete(fileName);
                                                 CheckBadList(info);
                                                 continue;
                                             }                                                 
@@ -562,7 +564,7 @@ namespace BelnoRix
                     foreach (string filename in Directory.GetFiles(sAdsFolder))
                     {
                         bool bKeepAd = false;
-                        foreach (DownloadInfo i in _MaintainedList)
+                        foreach (DownloadInfo i in _MaintainedList.ToArray())
                         {
                             // Matching is by file name alone, so a maintained file with the same
                             // name in any folder keeps the ad.
@@ -608,7 +610,7 @@ namespace BelnoRix
         
         public static bool IsMaintaining(string fileName)
         {
-            foreach (DownloadInfo i in _MaintainedList)
+            foreach (DownloadInfo i in _MaintainedList.ToArray())
             {
                 // This is an exact string comparison, so the path must be written the same way as
                 // Destination.
@@ -667,7 +669,7 @@ namespace BelnoRix
             {
                 try
                 {
-                    foreach (DownloadInfo info in _MaintainedList)
+                    foreach (DownloadInfo info in _MaintainedList.ToArray())
                     {
                         bool fileExist = File.Exists(info.Destination);
 
