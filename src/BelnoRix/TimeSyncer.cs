@@ -36,6 +36,9 @@ namespace BelnoRix
             string ip = "";
             foreach (IPAddress addr in ipEntry.AddressList)
             {
+                // Peers announce themselves by IPv4 multicast, so only an IPv4 address can match.
+                if (addr.AddressFamily != AddressFamily.InterNetwork)
+                    continue;
                 ip = addr.ToString();
                 return ip;
             }
@@ -281,7 +284,7 @@ namespace BelnoRix
                                 parts = Encoding.ASCII.GetString(data, 0, socket.EndReceiveFrom(asyncResult, ref remoteEP2)).Split(new char[] { ';' });
                                 remoteIP = ((IPEndPoint)remoteEP2).Address.ToString();
 
-                                _PeerList[remoteIP] = DateTime.Now;
+                                lock (_PeerList) _PeerList[remoteIP] = DateTime.Now;
 
                                 command = parts[0];
                                 if (command == "uc")
