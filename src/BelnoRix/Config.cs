@@ -1609,12 +1609,12 @@ namespace BelnoRix
                         {
                         }
                     }
-                    String censorshipProof = "";
+                    String scheme = "";
                     // simple way
                     if (value != null && value.Length>0 && value.IndexOf("://") == -1)
-                        censorshipProof = "http://";
+                        scheme = "http://";
 
-                    _Url_Server = (value != null && value.Length > 0) ? censorshipProof + value.TrimEnd(new char[] { '/' }) + "/" : "http://cloud.signage.example/";
+                    _Url_Server = (value != null && value.Length > 0) ? scheme + value.TrimEnd(new char[] { '/' }) + "/" : "http://cloud.signage.example/";
                 }
                 return _Url_Server;
             }
