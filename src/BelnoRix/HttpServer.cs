@@ -11,7 +11,7 @@ namespace BelnoRix
     /// </summary>
     public static class HttpServer
     {
-        private const int Port = 7000;
+        public const int Port = 7000;
         private static HttpListener _Listener = null;
 
         public static bool IsRunning

@@ -141,7 +141,7 @@ namespace BelnoRix
                 else
                 {
                     IsMasterServer = false;
-                    Downloader.DownloadFrom = "http://" + Config.Sync + ":7000/";
+                    Downloader.DownloadFrom = "http://" + Config.Sync + ":" + HttpServer.Port + "/";
 
                     StartNTPTimer();
                     Status = GlobalEnums.eStatus.Playing;
@@ -297,7 +297,7 @@ namespace BelnoRix
                                     if (_MasterServer == null || _MasterServer.CompareTo(remoteIP) > 0)
                                     {
                                         _MasterServer = remoteIP;
-                                        Downloader.DownloadFrom = _MasterServer == LocalIP ? null : "http://" + _MasterServer + ":7000/";
+                                        Downloader.DownloadFrom = _MasterServer == LocalIP ? null : "http://" + _MasterServer + ":" + HttpServer.Port + "/";
                                     }
 
                                     if (_MasterServer == remoteIP)
