@@ -469,10 +469,10 @@ namespace BelnoRix
                             }
                             else if (e is WebException && ((WebException)e).Status == WebExceptionStatus.ConnectFailure)
                             {
-                                Logger.Debug(string.Format("Downloader: Unable to download file Connection Failuare"));
+                                Logger.Debug("Downloader: Unable to download file Connection Failuare");
                             }else if (e is WebException && ((WebException)e).Status == WebExceptionStatus.Timeout)
                             {
-                                Logger.Debug(string.Format("Downloader: Unable to download file Connection Failuare"));
+                                Logger.Debug("Downloader: Unable to download file Connection Failuare");
                             }
                             else
                                 Logger.Err(e);

@@ -528,11 +528,11 @@ namespace BelnoRix
         {
             NameValueCollection outgoing = new NameValueCollection();
             qs = qs.IndexOf('?') >= 0 ? qs.Remove(0, qs.IndexOf('?') + 1) : qs;
-            Array Splits = qs.Split("&".ToCharArray());
+            string[] pairs = qs.Split("&".ToCharArray());
 
-            for (int k = 0; k < Splits.Length; k++)
+            for (int k = 0; k < pairs.Length; k++)
             {
-                string[] s = Splits.GetValue(k).ToString().Split("=".ToCharArray(), 2);
+                string[] s = pairs[k].Split("=".ToCharArray(), 2);
                 if (s[0].Length > 0)
                     outgoing.Add(s[0], s.Length > 1 ? s[1] : "");
             }

@@ -33,16 +33,14 @@ namespace BelnoRix
 
             IPHostEntry ipEntry = Dns.GetHostEntry(strHostName);
 
-            string ip = "";
             foreach (IPAddress addr in ipEntry.AddressList)
             {
                 // Peers announce themselves by IPv4 multicast, so only an IPv4 address can match.
                 if (addr.AddressFamily != AddressFamily.InterNetwork)
                     continue;
-                ip = addr.ToString();
-                return ip;
+                return addr.ToString();
             }
-            return ip;
+            return "";
         }
 
         #endregion

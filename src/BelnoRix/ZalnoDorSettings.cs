@@ -25,6 +25,6 @@ namespace BelnoRix
         }
 
         private static GlobalEnums.eClientStatus _ClientStatus = GlobalEnums.eClientStatus.None;
-        public static GlobalEnums.eClientStatus ClientStatus { get { return _ClientStatus; } set { _ClientStatus = (value); } }
+        public static GlobalEnums.eClientStatus ClientStatus { get { return _ClientStatus; } set { _ClientStatus = value; } }
     }
 }
