@@ -6,7 +6,7 @@ namespace BelnoRix.Tests
     public class ConfigTests
     {
         [Fact]
-        public void J1_SettingsAreReadFromTheRegistryWithTheirDefaults()
+        public void SettingsAreReadFromTheRegistryWithTheirDefaults()
         {
             object installPath = Reg.Get("InstallPath");
             try
@@ -33,7 +33,7 @@ namespace BelnoRix.Tests
         }
 
         [Fact]
-        public void J1_NoRegistrySwitchesReturnTheAssignedValue()
+        public void NoRegistrySwitchesReturnTheAssignedValue()
         {
             Reg.Set("IsStatus", 1);
             Reg.Set("DisplayID", "17");
@@ -72,7 +72,7 @@ namespace BelnoRix.Tests
         }
 
         [Fact]
-        public void J2_ServerUrlsAreBuiltFromServerUrlOrApplianceAddress()
+        public void ServerUrlsAreBuiltFromServerUrlOrApplianceAddress()
         {
             object serverUrl = Reg.Get("ServerURL");
             try
@@ -102,7 +102,7 @@ namespace BelnoRix.Tests
         }
 
         [Fact]
-        public void J3_UpdateConfigTakesOnlyWhatTheScheduleCarries()
+        public void UpdateConfigTakesOnlyWhatTheScheduleCarries()
         {
             Help.Configure("bps='0' interval_retryonerror='10000' client_max_vmmemory='1024'");
             Reg.Delete("ClientMaxVM");
@@ -124,7 +124,7 @@ namespace BelnoRix.Tests
         }
 
         [Fact]
-        public void J13_WebBrowserClientIsStreamOnly()
+        public void WebBrowserClientIsStreamOnly()
         {
             try
             {
@@ -139,7 +139,7 @@ namespace BelnoRix.Tests
         }
 
         [Fact]
-        public void J14_QueryStringsAreParsedAndBuilt()
+        public void QueryStringsAreParsedAndBuilt()
         {
             NameValueCollection values = Logger.NameValueCollection("?a=1&b=2");
             Assert.Equal(new[] { "a", "b" }, values.AllKeys);

@@ -43,7 +43,7 @@ namespace BelnoRix.Tests
         }
 
         [Fact]
-        public void J5_QueuedFileArrivesVerifiedAndDoneIsCalled()
+        public void QueuedFileArrivesVerifiedAndDoneIsCalled()
         {
             byte[] bytes = Help.RandomBytes(50000);
             _Server.Files["arrive.bin"] = bytes;
@@ -61,7 +61,7 @@ namespace BelnoRix.Tests
         }
 
         [Fact]
-        public void J5_ChangedFileIsFetchedAgainAndThePreviousCopyKept()
+        public void ChangedFileIsFetchedAgainAndThePreviousCopyKept()
         {
             File.WriteAllText(Help.AdPath("changed.txt"), "old version");
             byte[] bytes = Help.RandomBytes(3000);
@@ -74,7 +74,7 @@ namespace BelnoRix.Tests
         }
 
         [Fact]
-        public void J5_PartialTmpIsResumedFromItsLength()
+        public void PartialTmpIsResumedFromItsLength()
         {
             byte[] bytes = Help.RandomBytes(20000);
             File.WriteAllBytes(Help.AdPath("resumed.bin") + ".tmp", bytes.Take(5000).ToArray());
@@ -87,7 +87,7 @@ namespace BelnoRix.Tests
         }
 
         [Fact]
-        public void J5_ZipIsUnpackedBesideIt_AlsoFromACompleteTmp()
+        public void ZipIsUnpackedBesideIt_AlsoFromACompleteTmp()
         {
             Queue("fetched.zip", Zip("fetched-inside.txt", "from the server"));
             // A complete .tmp left by an earlier run is moved into place without a request.
@@ -103,7 +103,7 @@ namespace BelnoRix.Tests
         }
 
         [Fact]
-        public void J5_WrongChecksumIsRefusedUntilTheTryLimitThenReported()
+        public void WrongChecksumIsRefusedUntilTheTryLimitThenReported()
         {
             DownloadInfo info = Queue("corrupt.bin", Help.RandomBytes(2000), Help.Md5(new byte[] { 1 }));
             Downloader.Start(false);
@@ -117,7 +117,7 @@ namespace BelnoRix.Tests
         }
 
         [Fact]
-        public void J5_MissingFileCountsAsDoneAndIsMaintained()
+        public void MissingFileCountsAsDoneAndIsMaintained()
         {
             DownloadInfo info = new DownloadInfo("absent.bin", Help.AdPath("absent.bin"), 0, "", null, true, false, null);
             Downloader.Add(info);
@@ -129,7 +129,7 @@ namespace BelnoRix.Tests
         }
 
         [Fact]
-        public void J5_DownloadIsThrottledToDownloaderBPS()
+        public void DownloadIsThrottledToDownloaderBPS()
         {
             Help.Configure("bps='4'");
             Queue("slow.bin", Help.RandomBytes(8192));
@@ -141,7 +141,7 @@ namespace BelnoRix.Tests
         }
 
         [Fact]
-        public void J5_FileDateIsCheckedAgainstCreationTime()
+        public void FileDateIsCheckedAgainstCreationTime()
         {
             string path = Help.AdPath("dated.bin");
             File.WriteAllText(path, "dated");
@@ -153,7 +153,7 @@ namespace BelnoRix.Tests
         }
 
         [Fact]
-        public void J6_MaintainedFileThatGoesMissingIsFetchedAgain()
+        public void MaintainedFileThatGoesMissingIsFetchedAgain()
         {
             byte[] bytes = Help.RandomBytes(1000);
             Queue("kept.bin", bytes);
@@ -168,7 +168,7 @@ namespace BelnoRix.Tests
         }
 
         [Fact]
-        public void J6_UnusedAdsOlderThan30DaysAreRemoved()
+        public void UnusedAdsOlderThan30DaysAreRemoved()
         {
             foreach (string name in new[] { "stale.jpg", "recent.jpg", "maintained.jpg" })
             {

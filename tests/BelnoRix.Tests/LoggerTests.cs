@@ -35,7 +35,7 @@ namespace BelnoRix.Tests
         }
 
         [Fact]
-        public void J7_DebugWritesATimeStampedLineToTheProgramsLog()
+        public void DebugWritesATimeStampedLineToTheProgramsLog()
         {
             string message = "probe " + Guid.NewGuid();
             Logger.Debug(message);
@@ -46,7 +46,7 @@ namespace BelnoRix.Tests
         }
 
         [Fact]
-        public void J8_UploadPostsStatusFactsAndLogs_DroppingThemOnlyOnOk()
+        public void UploadPostsStatusFactsAndLogs_DroppingThemOnlyOnOk()
         {
             string quiet = "quiet " + Guid.NewGuid(), loud = "loud " + Guid.NewGuid();
             Reg.Set("IsLogError", 0);
@@ -91,7 +91,7 @@ namespace BelnoRix.Tests
         }
 
         [Fact]
-        public void J8_StatusCodeFollowsItsOrderAndRaisesStatusChangedOnChange()
+        public void StatusCodeFollowsItsOrderAndRaisesStatusChangedOnChange()
         {
             int changes = 0;
             EventHandler counter = (sender, e) => changes++;
@@ -141,7 +141,7 @@ namespace BelnoRix.Tests
         }
 
         [Fact]
-        public void J9_InstantLogPostsOneMessageAtOnce()
+        public void InstantLogPostsOneMessageAtOnce()
         {
             Logger.InstantLog("screen_on", "1");
 
@@ -153,7 +153,7 @@ namespace BelnoRix.Tests
         }
 
         [Fact]
-        public void J4_MacAddressKeepsALiveDefaultMacElseWritesTheFirstAdaptersBack()
+        public void MacAddressKeepsALiveDefaultMacElseWritesTheFirstAdaptersBack()
         {
             string[] macs = NetworkInterface.GetAllNetworkInterfaces()
                 .Where(adapter => adapter.OperationalStatus == OperationalStatus.Up && adapter.NetworkInterfaceType != NetworkInterfaceType.Loopback)

@@ -33,7 +33,7 @@ namespace BelnoRix.Tests
         }
 
         [Fact]
-        public void J11_TimeComesFromTheConfiguredNtpServer()
+        public void TimeComesFromTheConfiguredNtpServer()
         {
             SetSync("127.0.0.1");
             TimeSyncer.Start();
@@ -45,7 +45,7 @@ namespace BelnoRix.Tests
         }
 
         [Fact]
-        public void J11_MasterSyncMakesThisDisplayTheMaster()
+        public void MasterSyncMakesThisDisplayTheMaster()
         {
             Downloader.DownloadFrom = "http://127.0.0.1:7000/";
             TimeSyncer.IsMasterServer = false;
@@ -57,7 +57,7 @@ namespace BelnoRix.Tests
         }
 
         [Fact]
-        public void J10_DisplaysElectTheLowestAddressAsMaster()
+        public void DisplaysElectTheLowestAddressAsMaster()
         {
             // Binding the peer's address fails outside the namespace, before anything is multicast.
             using (UdpClient peer = new UdpClient(new IPEndPoint(IPAddress.Parse("10.9.0.1"), 0)))
@@ -82,7 +82,7 @@ namespace BelnoRix.Tests
         }
 
         [Fact]
-        public void J12_MasterServesItsFinishedDownloadsToPeers()
+        public void MasterServesItsFinishedDownloadsToPeers()
         {
             // Another display on this machine holds the port.
             TcpListener taken = new TcpListener(IPAddress.Any, 7000);
